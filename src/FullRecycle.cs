@@ -3,7 +3,6 @@ using System.Reflection;
 
 using BepInEx;
 using BepInEx.Logging;
-using BepInEx.Configuration;
 
 using HarmonyLib;
 using ModSettingsMenu.Api;

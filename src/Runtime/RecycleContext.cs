@@ -1,7 +1,5 @@
 using System;
 
-using Fusion;
-
 using FullRecycle.Configuration;
 
 namespace FullRecycle.Runtime
